@@ -46,17 +46,17 @@ namespace RunSimulation
                 // not reached in normal calls.
                 if (this != null)
                 {
-                    int num = 0;
-                    // Hash combine step: each field's hash is mixed into num with shifts and the
-                    // constant -1640531527, so field order matters; Equals must compare the same
-                    // six fields for hashes to stay consistent with equality.
-                    num = -1640531527 + (simulationParameters.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<string, FlightQuest.Airspace.Airspace>>(comp, airspace) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<string, Dictionary<string, Tuple<FlightQuest.Airport.Airport, FlightQuest.Arrival.AirportEnvironment>>>>(comp, airports) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<string, Tuple<FlightQuest.FlightEntry.FlightEntry, FlightQuest.CostParameters.CostParameters>[]>>(comp, flights) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<string, FlightQuest.Weather.WeatherState>>(comp, weather) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (projection.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    return num;
+                    int hash = 0;
+                    // Hash combine step: each field's hash is mixed into the running hash with
+                    // shifts and the constant -1640531527, so field order matters; Equals must
+                    // compare the same six fields for hashes to stay consistent with equality.
+                    hash = -1640531527 + (simulationParameters.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<string, FlightQuest.Airspace.Airspace>>(comp, airspace) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<string, Dictionary<string, Tuple<FlightQuest.Airport.Airport, FlightQuest.Arrival.AirportEnvironment>>>>(comp, airports) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<string, Tuple<FlightQuest.FlightEntry.FlightEntry, FlightQuest.CostParameters.CostParameters>[]>>(comp, flights) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpMap<string, FlightQuest.Weather.WeatherState>>(comp, weather) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (projection.GetHashCode(comp) + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 return 0;
             }
@@ -73,9 +73,7 @@ namespace RunSimulation
                     var sim = obj as simSettings;
                     if (sim != null)
                     {
-                        var projection1 = projection;
-                        var projection2 = sim.projection;
-                        if (projection1.Equals(projection2, comp))
+                        if (projection.Equals(sim.projection, comp))
                         {
                             if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpMap<string, FlightQuest.Weather.WeatherState>>(comp, weather, sim.weather))
                             {
@@ -85,9 +83,7 @@ namespace RunSimulation
                                     {
                                         if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpMap<string, FlightQuest.Airspace.Airspace>>(comp, airspace, sim.airspace))
                                         {
-                                            var space1 = simulationParameters;
-                                            var space2 = sim.simulationParameters;
-                                            return space1.Equals(space2, comp);
+                                            return simulationParameters.Equals(sim.simulationParameters, comp);
                                         }
                                         return false;
                                     }
