@@ -192,19 +192,18 @@ namespace RunSimulation
                 {
                     if (obj != null)
                     {
-                        var dayresults = obj;
-                        int num;
+                        int order;
                         // Ordering is by date first with ordinal string comparison, so dates sort
                         // correctly only if the configured strings sort lexically in date order;
                         // ties fall through to the remaining fields.
-                        num = string.CompareOrdinal(date, dayresults.date);
-                        if (num < 0)
+                        order = string.CompareOrdinal(date, obj.date);
+                        if (order < 0)
                         {
-                            return num;
+                            return order;
                         }
-                        if (num > 0)
+                        if (order > 0)
                         {
-                            return num;
+                            return order;
                         }
                         return compareDayResults(this, obj, null);
                     }
@@ -225,25 +224,25 @@ namespace RunSimulation
 
             public int CompareTo(object obj, System.Collections.IComparer comp)
             {
-                var result = (DayResults)obj;
+                var dayresults = (DayResults)obj;
                 if (this != null)
                 {
-                    if ((DayResults)obj != null)
+                    if (dayresults != null)
                     {
-                        int num = string.CompareOrdinal(date, result.date);
-                        if (num < 0)
+                        int order = string.CompareOrdinal(date, dayresults.date);
+                        if (order < 0)
                         {
-                            return num;
+                            return order;
                         }
-                        if (num > 0)
+                        if (order > 0)
                         {
-                            return num;
+                            return order;
                         }
-                        return compareDayResultsWith(comp, this, result, null);
+                        return compareDayResultsWith(comp, this, dayresults, null);
                     }
                     return 1;
                 }
-                if ((DayResults)obj != null)
+                if (dayresults != null)
                 {
                     return -1;
                 }
@@ -254,24 +253,22 @@ namespace RunSimulation
             {
                 if (this != null)
                 {
-                    var num = 0;
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Tuple<long, FSharpOption<FlightQuest.CostModel.Costs>>[]>(comp, flightCosts) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpList<FlightQuest.FlightTypes.FlightLogEntry>[]>(comp, flightLogs) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, meanCost) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (flightCount + ((num << 6) + (num >> 2)));
-                    var num2 = -1640531527;
-                    var text = date;
-                    int num3;
-                    if (text != null)
+                    var hash = 0;
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Tuple<long, FSharpOption<FlightQuest.CostModel.Costs>>[]>(comp, flightCosts) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpList<FlightQuest.FlightTypes.FlightLogEntry>[]>(comp, flightLogs) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, meanCost) + ((hash << 6) + (hash >> 2)));
+                    hash = -1640531527 + (flightCount + ((hash << 6) + (hash >> 2)));
+                    int dateHash;
+                    if (date != null)
                     {
-                        num3 = text.GetHashCode();
+                        dateHash = date.GetHashCode();
                     }
                     else
                     {
-                        num3 = 0;
+                        dateHash = 0;
                     }
-                    num = num2 + (num3 + ((num << 6) + (num >> 2)));
-                    return num;
+                    hash = -1640531527 + (dateHash + ((hash << 6) + (hash >> 2)));
+                    return hash;
                 }
                 return 0;
             }
@@ -323,32 +320,31 @@ namespace RunSimulation
                         {
                             if (flightCount == obj.flightCount)
                             {
-                                var result = meanCost;
-                                var num = obj.meanCost;
-                                bool flag;
-                                // NaN handling: result != result is true only when meanCost is
-                                // NaN. Because flag is set only when this value is NaN and the
-                                // other is not, flag2 is true in that case and those two values
-                                // count as equal; two NaNs fall through to result == num, which is
-                                // false.
-                                if (result != result)
+                                var mean = meanCost;
+                                var otherMean = obj.meanCost;
+                                bool bothNaN;
+                                // NaN handling: mean != mean is true only when mean is NaN, and
+                                // !(otherMean == otherMean) only when otherMean is NaN, so bothNaN
+                                // holds when both are NaN and two NaN means count as equal; any
+                                // other pair is compared with ==.
+                                if (mean != mean)
                                 {
-                                    flag = !(num == num);
+                                    bothNaN = !(otherMean == otherMean);
                                 }
                                 else
                                 {
-                                    flag = false;
+                                    bothNaN = false;
                                 }
-                                bool flag2;
-                                if (flag)
+                                bool meansEqual;
+                                if (bothNaN)
                                 {
-                                    flag2 = true;
+                                    meansEqual = true;
                                 }
                                 else
                                 {
-                                    flag2 = result == num;
+                                    meansEqual = mean == otherMean;
                                 }
-                                if (flag2)
+                                if (meansEqual)
                                 {
                                     if (LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<FSharpList<FlightQuest.FlightTypes.FlightLogEntry>[]>(flightLogs, obj.flightLogs))
                                     {
