@@ -399,12 +399,12 @@ namespace RunSimulation
         {
             foreach (var entry in flight)
             {
-                var axisAligned = LambertConverter.fromLambert(s.projection, entry.Easting, entry.Northing);
-                entry.Latitude = axisAligned.Item1;
+                var latLong = LambertConverter.fromLambert(s.projection, entry.Easting, entry.Northing);
+                entry.Latitude = latLong.Item1;
                 // Longitude is passed through Units.boundAngle after projection so every log entry
                 // carries a bounded angle; latitude is stored as returned. Entries are mutated in
                 // place, so this must run before the logs are serialized.
-                entry.Longitude = Units.boundAngle(axisAligned.Item2);
+                entry.Longitude = Units.boundAngle(latLong.Item2);
             }
         }
         /// <summary>
@@ -415,38 +415,36 @@ namespace RunSimulation
         {
             // Item2 holds the parse warnings; only their count is reported, and parsing continues
             // with whatever instructions were read.
-            var result = FlightQuest.Serialization.loadInstructionsFromFile(routesFile);
-            var instructions = result.Item1;
-            if (result.Item2.Length > 0)
-                Console.WriteLine("{0} instruction parse warnings", result.Item2.Length);
+            var loaded = FlightQuest.Serialization.loadInstructionsFromFile(routesFile);
+            var rawInstructions = loaded.Item1;
+            if (loaded.Item2.Length > 0)
+                Console.WriteLine("{0} instruction parse warnings", loaded.Item2.Length);
 
             // Raw instructions are converted once with the shared projection and then reused for
             // every date, so each day is simulated with the same routes.
-            var instructions2 =
-                FlightQuest.InstructionParser.ConvertRawInstructions(s.projection, instructions);
+            var instructions =
+                FlightQuest.InstructionParser.ConvertRawInstructions(s.projection, rawInstructions);
 
             if (dates == null){
                 throw new ArgumentNullException("array");}
 
-            int num = dates.Length;
-            DayResults[] result2 = new DayResults[num];
-            int first = 0;
-            // Upper bound is inclusive; with an empty dates array num2 is -1, the loop body never
-            // runs, and an empty result array is returned.
-            int num2 = num - 1;
-            if (num2 >= first)
+            DayResults[] results = new DayResults[dates.Length];
+            // Upper bound is inclusive; with an empty dates array lastIndex is -1, the loop body
+            // never runs, and an empty result array is returned.
+            int lastIndex = dates.Length - 1;
+            if (lastIndex >= 0)
             {
-                int i = first;
+                int i = 0;
                 do
                 {
                     // Results keep the index order of dates, which the mean score and the cost
                     // accumulation rely on.
-                    result2[i] = runSimOnDate(s, instructions2, dates[i]);
+                    results[i] = runSimOnDate(s, instructions, dates[i]);
                     i++;
                 }
-                while (i != num2 + 1);
+                while (i != lastIndex + 1);
             }
-            return result2;
+            return results;
         }
         /// <summary>
         /// Simulates one routes file over all dates, prints the elapsed time and the
