@@ -473,21 +473,20 @@ namespace RunSimulation
             {
                 throw new ArgumentNullException("array");
             }
-            int num = 0;
+            int totalFlights = 0;
             int i = 0;
             while (i < clientSideSimRes.Length)
             {
                 // Checked addition: a total flight count beyond int range throws OverflowException
                 // instead of wrapping to a negative divisor.
-                num = checked(num + clientSideSimRes[i].flightCount);
+                totalFlights = checked(totalFlights + clientSideSimRes[i].flightCount);
                 i++;
             }
-            int num2 = num;
             if (clientSideSimRes == null)
             {
                 throw new ArgumentNullException("array");
             }
-            double num3 = 0.0;
+            double totalCost = 0.0;
             i = 0;
             while (i < clientSideSimRes.Length)
             {
@@ -495,14 +494,14 @@ namespace RunSimulation
                 // cost per flight over all days, not the mean of the daily means. Example: day A
                 // with 10 flights at 5.0 and day B with 30 flights at 1.0 give (50 + 30) / 40 =
                 // 2.0, not 3.0.
-                double num3_copy = num3;
-                var result = clientSideSimRes[i];
-                num3 = num3_copy + (double)result.flightCount * result.meanCost;
+                var day = clientSideSimRes[i];
+                totalCost = totalCost + day.flightCount * day.meanCost;
                 i++;
             }
             // Total flights across all days; an empty dates array, or days with zero flights,
-            // leaves num2 at 0, so the division yields NaN (or infinity) rather than throwing.
-            double meanScore = num3 / (double)num2;
+            // leaves totalFlights at 0, so the division yields NaN (or infinity) rather than
+            // throwing.
+            double meanScore = totalCost / totalFlights;
             FSharpFunc<double, string>.InvokeFast(PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<double, FSharpFunc<string, Unit>>>(Console.Out, new PrintfFormat<FSharpFunc<double, FSharpFunc<string, Unit>>, TextWriter, Unit, Unit, Tuple<double, string>>("Final Score: $%.2f %s")), meanScore, Environment.NewLine);
 
             // Write flight logs to file
@@ -532,17 +531,16 @@ namespace RunSimulation
                 {
                     throw new ArgumentNullException("array");
                 }
-                i = clientSideSimRes.Length;
-                int num4 = 0;
-                int num5 = i - 1;
-                if (num5 >= num4)
+                int lastIndex = clientSideSimRes.Length - 1;
+                i = 0;
+                if (lastIndex >= 0)
                 {
                     do
                     {
-                        accumulateCosts(allCosts, clientSideSimRes[num4]);
-                        num4++;
+                        accumulateCosts(allCosts, clientSideSimRes[i]);
+                        i++;
                     }
-                    while (num4 != num5 + 1);
+                    while (i != lastIndex + 1);
                 }
                 // flightCostFile is formatted with only the base name, so one costs file is
                 // produced per routes file rather than one per day.
