@@ -574,12 +574,10 @@ namespace RunSimulation
             var actualTakeoffFiles = basePath + ConfigurationManager.AppSettings["actualTakeoffFiles"];
             var actualLandingFiles = basePath + ConfigurationManager.AppSettings["actualLandingFiles"];
 
-            var tmp = ConfigurationManager.AppSettings["writeFlightLog"];
-            
             bool writeFlightLog = false;
             // A missing or unparsable writeFlightLog value leaves the flag false. Whether logs are
             // written is decided by simulationParameters.RecordFlightLog, not by this flag.
-            bool.TryParse(tmp, out writeFlightLog);
+            bool.TryParse(ConfigurationManager.AppSettings["writeFlightLog"], out writeFlightLog);
             
             var flightLogFiles = basePath + ConfigurationManager.AppSettings["flightLogFiles"];
             var flightCostFile = basePath + ConfigurationManager.AppSettings["flightCostsFile"];
