@@ -41,20 +41,20 @@ namespace RunSimulation
         /// </summary>
         internal static int compareDayResultsWith(IComparer comp, DayResults x, DayResults y, Unit unitVar)
         {
-            int num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, x.flightCount, y.flightCount);
-            if (num != 0)
+            int order = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, x.flightCount, y.flightCount);
+            if (order != 0)
             {
-                return num;
+                return order;
             }
-            num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, x.meanCost, y.meanCost);
-            if (num != 0)
+            order = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, x.meanCost, y.meanCost);
+            if (order != 0)
             {
-                return num;
+                return order;
             }
-            num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, x.flightLogs, y.flightLogs);
-            if (num != 0)
+            order = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, x.flightLogs, y.flightLogs);
+            if (order != 0)
             {
-                return num;
+                return order;
             }
             return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, x.flightCosts, y.flightCosts);
         }
